@@ -334,15 +334,15 @@ namespace norrilor
             while (j <= index2)
             {
 
-                Vector<double> bb = new Vector<double>(bbase[j + ofset2]);
-                Vector<double> aa = new Vector<double>(abase[j + ofsset1]);
+                Vector<double> bb = new Vector<double>(bbase, j + ofset2);
+                Vector<double> aa = new Vector<double>(abase, j + ofsset1);
                 var newresult = aa - bb * scal;
                 (newresult).CopyTo(abase, j + ofsset1);
                 j += count;
             }
             for (; j < length; j++)
             {
-                abase[j] = abase[j] - bbase[j] * scale;
+                abase[j + ofsset1] = abase[j + ofsset1] - bbase[j + ofset2] * scale;
 
             }
         }
