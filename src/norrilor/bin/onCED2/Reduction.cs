@@ -1,0 +1,6 @@
+namespace norrilor
+{
+    public struct Reduction
+    {
+    }
+}
