@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using norrilor;
 using Xunit;
 
@@ -50,26 +51,47 @@ public unsafe class KernelTests
         Assert.Equal(3 * 2 + 4 * 3 + 5 * 4, CondensationSolve.dotnormal(Numbers(9), Numbers(9), 2, 1, 3));
     }
 
-    [Fact]
-    public void Columndata_keeps_its_rows_and_operatenormal_updates_those_below_the_row()
+    static Columndata Column()
     {
         var column = new Columndata(4);
         for (int row = 3; row <= 9; row++)
             column.adddata(row, 2 * (row - 2));
         column.createdata();
+        return column;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    static WeakReference ValuesOfADroppedColumn() => new WeakReference(Column().datas);
+
+    [Fact]
+    public void Columndata_keeps_its_rows_operates_on_those_below_the_row_and_unpins_them_when_dropped()
+    {
+        Columndata column = Column(), other = Column();
         Assert.Equal(6, column.GetValue(5));
 
         // factor = value of row 4 (4); rows 5..9 lose r * 4, and the zero block of r is skipped.
         double[] r = { 1, 2, 0, 0, 1 };
         fixed (double* pr = r)
+        {
             column.operatenormal(pr, 4, r.Length);
-        var values = new double[7];
-        for (int row = 3; row <= 9; row++)
-            values[row - 3] = column.GetValue(row);
-        Assert.Equal(new double[] { 2, 4, 2, 0, 10, 12, 10 }, values);
+            other.operate(pr, 4, r.Length);
+        }
+        foreach (var operated in new[] { column, other })
+        {
+            var values = new double[7];
+            for (int row = 3; row <= 9; row++)
+                values[row - 3] = operated.GetValue(row);
+            Assert.Equal(new double[] { 2, 4, 2, 0, 10, 12, 10 }, values);
+        }
 
         var empty = new Columndata(5);
         empty.createdata();
         Assert.Equal(0, empty.GetValue(7));
+
+        WeakReference dropped = ValuesOfADroppedColumn();
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        GC.Collect();
+        Assert.False(dropped.IsAlive);
     }
 }

@@ -131,6 +131,21 @@ public class SolverTests : IDisposable
     }
 
     [Fact]
+    public void Condensation_writes_back_an_internal_row_that_eliminates_nothing()
+    {
+        // 2 internal dofs with K_ii from K and no linked columns, 1 linked dof: row 2 is changed by row 1 alone.
+        double[] sm = Skyline(2, out int[] LD);
+        WriteInput(new[] { 4321, 2, 3, sm.Length - 1, 3, 1 }.Concat(LD).Concat(new[] { 0, 1, 2, 3, 3 }),
+            sm, new double[] { 0, 0, 0, 5, 0 }, new double[] { 0, 1, 1, 1, 0 });
+
+        new Condensation().SolveFea();
+
+        double[] result = ReadOutput();
+        Assert.Equal(7 - 2.0 * 2 / 7, result[LD[2]], 9);
+        Assert.Equal(1 + 2.0 / 7, result[sm.Length + 5 + 2], 9);
+    }
+
+    [Fact]
     public void Condensation_reports_failure_instead_of_throwing_when_the_settings_are_missing()
     {
         Registry.CurrentUser.DeleteSubKeyTree(Settings);

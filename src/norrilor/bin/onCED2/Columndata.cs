@@ -22,6 +22,13 @@ namespace norrilor
             this.column = column;
 
         }
+        ~Columndata()
+        {
+            if (handle.IsAllocated)
+            {
+                handle.Free();
+            }
+        }
         public void adddata(int row, double sayı)
         {
 
@@ -73,16 +80,12 @@ namespace norrilor
             }
             int VectorCount = Vector<double>.Count;
             int i = 0;
-            var localmax = Math.Min(rlength, (max - min));
-            for (int k = 0; k < rlength; k++)
+            var localmax = Math.Min(rlength, (max - row));
+            for (int k = 0; k < localmax; k++)
             {
                 if (r[k] != 0)
                 {
-                    i = 0;
-                    for (; i < localmax; i++)
-                    {
-                        iv[i] = iv[i] - r[k] * factor;
-                    }
+                    iv[k] = iv[k] - r[k] * factor;
                 }
             }
         }

@@ -198,6 +198,11 @@ namespace norrilor
 
                 }
 
+                for (int ii = 0; ii < MK; ii++)
+                {
+                    handles[ii].Free();
+                    loadhandles[ii].Free();
+                }
 
 
                 var loadsvertical = new double[NCOMBINE +1][];

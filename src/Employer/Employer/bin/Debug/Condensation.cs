@@ -177,8 +177,6 @@ public unsafe class Condensation
 
 
             double* basepoint = pointerarray[nextrows];
-            if (basepoint[1] == 0)
-                continue;
  
             currrowdata = smarray[nextrows];
              kolonboyu = currrowdata.Length;
@@ -201,8 +199,8 @@ public unsafe class Condensation
                     mlem++;
                 }
             }
-            if (mlem < 1)
-                continue;
+            if (basepoint[1] == 0)
+                mlem = 0;
              
             Parallel.For(0, mlem,
                     (int ikk) =>
