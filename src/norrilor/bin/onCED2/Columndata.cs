@@ -79,7 +79,6 @@ namespace norrilor
                 return;
             }
             int VectorCount = Vector<double>.Count;
-            int i = 0;
             var localmax = Math.Min(rlength, (max - row));
             for (int k = 0; k < localmax; k++)
             {
