@@ -78,7 +78,6 @@ namespace norrilor
             {
                 return;
             }
-            int VectorCount = Vector<double>.Count;
             var localmax = Math.Min(rlength, (max - row));
             for (int k = 0; k < localmax; k++)
             {

@@ -86,8 +86,6 @@ public unsafe class Condensation
         double*[] pointerarraylink;
         double[][] smarraylink;
         SafeFileHandle FLX1;
-        FLX1 = new SafeFileHandle(IntPtr.Zero, true);
-        int RPN = Marshal.SizeOf(typeof(norrilor.Reduction));
         int RunRatio = 0;
         RegistryKey PMment;
         PMment = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey("SOFTWARE\\VB and VBA Program Settings\\STA4-CAD V14.0\\Settings",false);
@@ -136,11 +134,9 @@ public unsafe class Condensation
         fileapi.CloseHandle(FLX1);
  
         
-        int nsups = Vector<double>.Count;
 
         double*[] pointerarrayloads;
         
-        int t0 = Environment.TickCount;
       
         createpointerandarray(sm, LD, out GCHandle[] handlesw, out pointerarray, out smarray);
         createpointerandarraysondan(smlink, LDLINK, out GCHandle[] handlesw2, out pointerarraylink, out smarraylink);
@@ -172,7 +168,7 @@ public unsafe class Condensation
            if (RunRatio != 100*idx/ MK)
             {
                 RunRatio = 100*idx / MK;
-                Task task = Task.Run(() => mesajyolla(progresintptr, 12, IntPtr.Zero, Marshal.StringToHGlobalAnsi(RunRatio.ToString())));
+                Task.Run(() => mesajyolla(progresintptr, 12, IntPtr.Zero, Marshal.StringToHGlobalAnsi(RunRatio.ToString())));
             }
 
 
@@ -249,7 +245,6 @@ public unsafe class Condensation
             Dstii[k] = null;
             Hndls2[k - 1].Free();
         }
-        t0 = Environment.TickCount;
         string path1 = okuma + "\\SMfea1.MAT";
         if(File.Exists(path1))
         {
@@ -276,7 +271,6 @@ public unsafe class Condensation
         int k = 0;
         int last = length - nsup;
         Vector<double> scalev = new Vector<double>(scale);
-        k = 0;
         while (k <=  last)
         {
             Vector<double> source = Unsafe.Read<Vector<double>>(abase+k);
@@ -296,7 +290,6 @@ public unsafe class Condensation
     public static  void islemnormal(double[] abase, double[] bbase, int ofsset1, 
                                    int ofset2, double scale, int length)
     {
-        int nsup = Vector<double>.Count;
 
         for (int k = 0; k < length; k++)
         {
@@ -314,7 +307,6 @@ public unsafe class Condensation
         int k = 0;
         int last = length - nsup;
         Vector<double> scalev = new Vector<double>(scale);
-        k = 0;
         while (k <= last)
         {
              
@@ -333,7 +325,6 @@ public unsafe class Condensation
  
     public unsafe void controlfiles()
     {
-        int RPN = Marshal.SizeOf(typeof(norrilor.Reduction));
         uint QD = 0;
         RegistryKey PMment;
         PMment = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey("SOFTWARE\\VB and VBA Program Settings\\STA4-CAD V14.0\\Settings", false);

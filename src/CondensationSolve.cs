@@ -71,8 +71,6 @@ namespace norrilor
         {
             uint enk = 0;
 
-            var pHandlec = new SafeFileHandle(IntPtr.Zero, true);
-            var smcsize = Marshal.SizeOf(typeof(Reduction));
 
             int RunRatio = 0;
              var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey(@"SOFTWARE\VB and VBA Program Settings\STA4-CAD V14.0\Settings", false);
@@ -120,10 +118,8 @@ namespace norrilor
 
                 CloseHandle(handle);
 
-                int VectorCount = Vector<double>.Count;
 
                 
-                var start1 = Environment.TickCount;
                 GCHandle[] handles;
                 double*[] pointerarray;
                 double[][] smarray;
@@ -256,7 +252,6 @@ namespace norrilor
 
 
             
-            var end1 = Environment.TickCount;
 
 
             string tmppathins = path +@"\SMfea1.MAT";
@@ -284,7 +279,6 @@ namespace norrilor
             int j = 0;
             int index2 = length - count;
             Vector<double> scal = new Vector<double>(scale);
-            j = 0;
             while (j <= index2)
             {
 
@@ -307,7 +301,6 @@ namespace norrilor
         {
 
 
-            int count = Vector<double>.Count;
             for (int j = 0; j < length; j++)
             {
                 abase[j + ofsset1] = abase[j + ofsset1] - bbase[j + ofset2] * scale;
@@ -318,7 +311,6 @@ namespace norrilor
         {
 
 
-            int count = Vector<double>.Count;
             double toplam = 0;
             for (int j = 0; j < length; j++)
             {
@@ -335,7 +327,6 @@ namespace norrilor
             int j = 0;
             int index2 = length - count;
             Vector<double> scal = new Vector<double>(scale);
-            j = 0;
             while (j <= index2)
             {
 
@@ -355,7 +346,6 @@ namespace norrilor
 
         public unsafe void controlfiles()
         {
-            var smcsize = Marshal.SizeOf(typeof(Reduction));
 
             uint enk = 0;
 

@@ -17,7 +17,6 @@ namespace norrilor
             int j = 0;
             int index2 = length - count;
             Vector<double> scal = new Vector<double>(scale);
-            j = 0;
             while (j <= index2)
             {
                 Vector<double> aa = Unsafe.Read<Vector<double>>(abase);
@@ -41,7 +40,6 @@ namespace norrilor
         {
 
 
-            int count = Vector<double>.Count;              
             for (int j = 0; j < length; j++)            
             {
                 abase[j+ofsset1] = abase[j + ofsset1] - bbase[j+ofset2] * scale;                                            

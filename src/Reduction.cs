@@ -1,6 +1,0 @@
-namespace norrilor
-{
-    public struct Reduction
-    {
-    }
-}
