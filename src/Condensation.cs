@@ -202,21 +202,19 @@ public unsafe class Condensation
                     (int ikk) =>
                     {
                         int k = aktifnonzeros[ikk];
-                        int kolonbasla = k;
                         if (k <= MK)
                         {
                             double carpan = (currrowdata[k]) / basepoint[1];
-                            int lengthh = Math.Min(smarray[k + nextrows - 1].Length - 1, kolonboyu - kolonbasla);
-                            islem((pointerarray[k + nextrows - 1] + 1), (basepoint + kolonbasla), carpan, lengthh);
+                            int lengthh = Math.Min(smarray[k + nextrows - 1].Length - 1, kolonboyu - k);
+                            islem((pointerarray[k + nextrows - 1] + 1), (basepoint + k), carpan, lengthh);
                             islem((pointerarraylink[k + nextrows-1] + 1), (pointerarraylink[nextrows] + 1), carpan, smarraylink[nextrows].Length - 1);
                             islem((pointerarrayloads[k+ nextrows - 1] + 1), (pointerarrayloads[nextrows] + 1), carpan, NCOMBINE);
                         }
                         else
                         {
-                            int basla = k  ;
                             double carpan = (smarraylink[nextrows][k - MK]) / basepoint[1];
 
-                            islem((pointerarraylink[k] + (basla - MK)), (pointerarraylink[nextrows] + (basla - MK)), carpan, smarraylink[nextrows].Length - (basla - MK));
+                            islem((pointerarraylink[k] + (k - MK)), (pointerarraylink[nextrows] + (k - MK)), carpan, smarraylink[nextrows].Length - (k - MK));
                             islem((pointerarrayloads[k ] + 1), (pointerarrayloads[nextrows] + 1), carpan, NCOMBINE);
 
                         }

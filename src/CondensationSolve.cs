@@ -84,17 +84,17 @@ namespace norrilor
                 int fromol;
                 ReadFile(handle, &fromol, 4, ref enk, IntPtr.Zero);
             SetFilePointer(handle, 0, IntPtr.Zero, MoveMethod.FILE_CURRENT);
-                int ndof;
+                int LNE;
                 int n;
                 int MK;
 
                 int MKread;
                 ReadFile(handle, &MKread, 4, ref enk, IntPtr.Zero);
                 MK = MKread;
-                ReadFile(handle, &ndof, 4, ref enk, IntPtr.Zero);
+                ReadFile(handle, &LNE, 4, ref enk, IntPtr.Zero);
                 ReadFile(handle, &n, 4, ref enk, IntPtr.Zero);
 
-                LNE = ndof;
+                this.LNE = LNE;
                 int NCOMBINE = n;
                 Dsize = NCOMBINE * (MK + 1);
                 progresintptr = new IntPtr(fromol);
@@ -150,7 +150,7 @@ namespace norrilor
                     {
                         RunRatio = 100 * (kk) / MK;
 
-                        Task.Run(() => mesajyolla(progresintptr, 12, (IntPtr)0, Marshal.StringToHGlobalAnsi(RunRatio.ToString())));
+                        Task.Run(() => mesajyolla(progresintptr, 12, IntPtr.Zero, Marshal.StringToHGlobalAnsi(RunRatio.ToString())));
 
                     }
                     double* adres = pointerarray[KK];
@@ -179,12 +179,11 @@ namespace norrilor
                             Parallel.For(0, turu, (ik) =>
                             {
                                 var i = aktifnonzeros[ik];
-                                int tp = i;
                                 double VV = currentarray[i] / adres[1];
                              
-                                var maxlength2 = Math.Min(smarray[i + KK -1].Length-1, currentlength - tp);
+                                var maxlength2 = Math.Min(smarray[i + KK -1].Length-1, currentlength - i);
 
-                                islem(pointerarray[i + KK - 1] + 1, adres + tp, VV, maxlength2);
+                                islem(pointerarray[i + KK - 1] + 1, adres + i, VV, maxlength2);
                               
                                 islem(pointerarrayloads[i + KK - 1], pointerarrayloads[KK], VV, NCOMBINE + 1);
 
@@ -266,7 +265,7 @@ namespace norrilor
                 WriteFile(handle01, (p2), (uint)(8 * (Dsize+1)), ref enk, IntPtr.Zero);
             }
             fileapi.CloseHandle(handle01);
-            mesajyolla(progresintptr, 12, (IntPtr)0, Marshal.StringToHGlobalAnsi("200"));
+            mesajyolla(progresintptr, 12, IntPtr.Zero, Marshal.StringToHGlobalAnsi("200"));
 
         }
 
