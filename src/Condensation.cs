@@ -87,9 +87,9 @@ public unsafe class Condensation
         double[][] smarraylink;
         SafeFileHandle FLX1;
         int RunRatio = 0;
-        RegistryKey PMment;
-        PMment = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey("SOFTWARE\\VB and VBA Program Settings\\STA4-CAD V14.0\\Settings",false);
-        object okuma = PMment.GetValue("PATH");
+        RegistryKey key;
+        key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey("SOFTWARE\\VB and VBA Program Settings\\STA4-CAD V14.0\\Settings",false);
+        object okuma = key.GetValue("PATH");
         string path = okuma + "\\SMfea.MAT";
         FLX1 = fileapi.CreateFile((path), fileapi.DesiredAccess.GENERIC_READ,fileapi.ShareMode.FILE_SHARE_READ| fileapi.ShareMode.FILE_SHARE_WRITE, IntPtr.Zero, fileapi.CreationDisposition.OPEN_EXISTING, 0, IntPtr.Zero);
         fileapi.SetFilePointer(FLX1, 0, IntPtr.Zero, fileapi.MoveMethod.FILE_BEGIN);
@@ -140,21 +140,21 @@ public unsafe class Condensation
       
         createpointerandarray(sm, LD, out GCHandle[] handlesw, out pointerarray, out smarray);
         createpointerandarraysondan(smlink, LDLINK, out GCHandle[] handlesw2, out pointerarraylink, out smarraylink);
-        GCHandle[] Hndls2;
-        double[][] Dstii;
-        Dstii = new double[ME + 1][];
-        Hndls2 = new GCHandle[Dstii.Length];
-        pointerarrayloads = new double*[Dstii.Length];
+        GCHandle[] loadhandles;
+        double[][] loadarray;
+        loadarray = new double[ME + 1][];
+        loadhandles = new GCHandle[loadarray.Length];
+        pointerarrayloads = new double*[loadarray.Length];
         int BaseDist = 1;
       
-        for (int k =1; k < Dstii.Length; k++)
+        for (int k =1; k < loadarray.Length; k++)
         {
-            Dstii[k] = new double[NCOMBINE+1];
-            Array.Copy(Dright, BaseDist, Dstii[k], 1, Dstii[k].Length - 1);
+            loadarray[k] = new double[NCOMBINE+1];
+            Array.Copy(Dright, BaseDist, loadarray[k], 1, loadarray[k].Length - 1);
             BaseDist += NCOMBINE;
          
-            Hndls2[k-1] = GCHandle.Alloc(Dstii[k], GCHandleType.Pinned);
-            pointerarrayloads[k] = ((double*)(Hndls2[k-1].AddrOfPinnedObject().ToPointer()));
+            loadhandles[k-1] = GCHandle.Alloc(loadarray[k], GCHandleType.Pinned);
+            pointerarrayloads[k] = ((double*)(loadhandles[k-1].AddrOfPinnedObject().ToPointer()));
         }
          
         for (int idx = 2; idx <= MK + 1; idx++)
@@ -177,28 +177,28 @@ public unsafe class Condensation
             currrowdata = smarray[nextrows];
              kolonboyu = currrowdata.Length;
             aktifnonzeros = new int[(kolonboyu-1) + (smarraylink[nextrows].Length - 1)];
-            int mlem = 0;
+            int nonzerocount = 0;
             for (int k = 2; k < kolonboyu; k++)
             {
                 if (basepoint[k] != 0)
                 {
-                    aktifnonzeros[mlem] = k;
-                    mlem++;
+                    aktifnonzeros[nonzerocount] = k;
+                    nonzerocount++;
                 }
             }
-            double[] pnk2 = smarraylink[nextrows];
-            for (int k = 1; k < pnk2.Length; k++)
+            double[] currrowlink = smarraylink[nextrows];
+            for (int k = 1; k < currrowlink.Length; k++)
             {
-                if (pnk2[k] != 0)
+                if (currrowlink[k] != 0)
                 {
-                    aktifnonzeros[mlem] = k + MK;
-                    mlem++;
+                    aktifnonzeros[nonzerocount] = k + MK;
+                    nonzerocount++;
                 }
             }
             if (basepoint[1] == 0)
-                mlem = 0;
+                nonzerocount = 0;
              
-            Parallel.For(0, mlem,
+            Parallel.For(0, nonzerocount,
                     (int ikk) =>
                     {
                         int k = aktifnonzeros[ikk];
@@ -226,9 +226,9 @@ public unsafe class Condensation
             System.Array.Copy(smarraylink[nextrows], 1, smlink, LDLINK[nextrows - 1] + 1, smarraylink[nextrows].Length - 1);
             smarraylink[nextrows] = null;
             handlesw2[nextrows - 1].Free();
-            System.Array.Copy(Dstii[nextrows], 1, Dright, (nextrows - 1) * NCOMBINE + 1, NCOMBINE);
-            Dstii[nextrows] = null;
-            Hndls2[nextrows - 1].Free();
+            System.Array.Copy(loadarray[nextrows], 1, Dright, (nextrows - 1) * NCOMBINE + 1, NCOMBINE);
+            loadarray[nextrows] = null;
+            loadhandles[nextrows - 1].Free();
 
         }
         for (int k = MK + 1; k < smarraylink.Length; k++)
@@ -237,11 +237,11 @@ public unsafe class Condensation
             smarraylink[k] = null;
             handlesw2[k - 1].Free();
         }
-        for (int k = MK + 1; k < Dstii.Length; k++)
+        for (int k = MK + 1; k < loadarray.Length; k++)
         {
-            System.Array.Copy(Dstii[k], 1, Dright, (k - 1) * NCOMBINE + 1, NCOMBINE);
-            Dstii[k] = null;
-            Hndls2[k - 1].Free();
+            System.Array.Copy(loadarray[k], 1, Dright, (k - 1) * NCOMBINE + 1, NCOMBINE);
+            loadarray[k] = null;
+            loadhandles[k - 1].Free();
         }
         string path1 = okuma + "\\SMfea1.MAT";
         if(File.Exists(path1))
@@ -324,9 +324,9 @@ public unsafe class Condensation
     public unsafe void controlfiles()
     {
         uint QD = 0;
-        RegistryKey PMment;
-        PMment = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey("SOFTWARE\\VB and VBA Program Settings\\STA4-CAD V14.0\\Settings", false);
-        object okuma = PMment.GetValue("PATH");
+        RegistryKey key;
+        key = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).OpenSubKey("SOFTWARE\\VB and VBA Program Settings\\STA4-CAD V14.0\\Settings", false);
+        object okuma = key.GetValue("PATH");
 
         SafeFileHandle FLX2;
         FLX2 = fileapi.CreateFile(("SMfea1.MAT"), fileapi.DesiredAccess.GENERIC_READ, fileapi.ShareMode.FILE_SHARE_READ | fileapi.ShareMode.FILE_SHARE_WRITE, IntPtr.Zero, fileapi.CreationDisposition.OPEN_EXISTING, 0, IntPtr.Zero);

@@ -81,8 +81,8 @@ namespace norrilor
 
                 SafeFileHandle handle = CreateFile(path + @"\SMfea.MAT", DesiredAccess.GENERIC_READ, ShareMode.FILE_SHARE_READ | ShareMode.FILE_SHARE_WRITE, IntPtr.Zero, CreationDisposition.OPEN_EXISTING, 0, IntPtr.Zero);
                 SetFilePointer(handle, 0, IntPtr.Zero, MoveMethod.FILE_BEGIN);
-                int fromol;
-                ReadFile(handle, &fromol, 4, ref enk, IntPtr.Zero);
+                int phanwnd;
+                ReadFile(handle, &phanwnd, 4, ref enk, IntPtr.Zero);
             SetFilePointer(handle, 0, IntPtr.Zero, MoveMethod.FILE_CURRENT);
                 int LNE;
                 int n;
@@ -97,7 +97,7 @@ namespace norrilor
                 this.LNE = LNE;
                 int NCOMBINE = n;
                 Dsize = NCOMBINE * (MK + 1);
-                progresintptr = new IntPtr(fromol);
+                progresintptr = new IntPtr(phanwnd);
                 double[] Dmemory = new double[LNE+1];
                 double[] DLOAD = new double[Dsize+1];
                 int[] LD = new int[MK + 2];
@@ -162,30 +162,30 @@ namespace norrilor
                         var currentlength = currentarray.Length;
 
                         int[] aktifnonzeros = new int[currentlength-1] ;
-                        int turu = 0;
+                        int nonzerocount = 0;
                         for (int ik = 2; ik < currentlength; ik++)
                         {
                             if (adres[ik] != 0)
                             {
-                                aktifnonzeros[turu] = ik;
-                                turu++;
+                                aktifnonzeros[nonzerocount] = ik;
+                                nonzerocount++;
                             }
 
 
                         }
 
-                        if (turu >= 1)
+                        if (nonzerocount >= 1)
                         {
-                            Parallel.For(0, turu, (ik) =>
+                            Parallel.For(0, nonzerocount, (ik) =>
                             {
                                 var i = aktifnonzeros[ik];
-                                double VV = currentarray[i] / adres[1];
+                                double carpan = currentarray[i] / adres[1];
                              
                                 var maxlength2 = Math.Min(smarray[i + KK -1].Length-1, currentlength - i);
 
-                                islem(pointerarray[i + KK - 1] + 1, adres + i, VV, maxlength2);
+                                islem(pointerarray[i + KK - 1] + 1, adres + i, carpan, maxlength2);
                               
-                                islem(pointerarrayloads[i + KK - 1], pointerarrayloads[KK], VV, NCOMBINE + 1);
+                                islem(pointerarrayloads[i + KK - 1], pointerarrayloads[KK], carpan, NCOMBINE + 1);
 
                             });
                         }
